@@ -1,0 +1,9 @@
+namespace MyClasses.MetaViewWrappers
+{
+    using System;
+    
+    internal interface IButton : IControl
+    {
+        event EventHandler Hit;
+    }
+}

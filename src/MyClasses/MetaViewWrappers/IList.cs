@@ -1,0 +1,9 @@
+namespace MyClasses.MetaViewWrappers
+{
+    internal interface IList : IControl
+    {
+        void Clear();
+    
+        IListRow AddRow();
+    }
+}

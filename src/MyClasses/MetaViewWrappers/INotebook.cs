@@ -1,0 +1,6 @@
+namespace MyClasses.MetaViewWrappers
+{
+    internal interface INotebook : IControl
+    {
+    }
+}

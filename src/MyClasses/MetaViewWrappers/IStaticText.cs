@@ -1,0 +1,7 @@
+namespace MyClasses.MetaViewWrappers
+{
+    internal interface IStaticText : IControl
+    {
+        string Text { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MyClasses.MetaViewWrappers.VirindiViewServiceHudControls
+{
+    internal class Notebook : Control, INotebook
+    {
+    }
+}
