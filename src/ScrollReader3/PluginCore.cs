@@ -217,7 +217,7 @@ namespace ScrollReader3
 		{
 			try
 			{
-				if (e.Type == AddRemoveEventType.Add && scrollsToLearn.Count > 0 && scrollsToBuy.Count < 1)
+				if (e.Type == AddRemoveEventType.Add && active && scrollsToBuy.Count < 1)
 				{
 					learnNext();
 				}
