@@ -58,8 +58,6 @@ namespace VirindiViewService.Controls
     {
         public event EventHandler Change;
 
-        public string Text { get; set; }
-
         public bool Checked { get; set; }
 
         public override void RaiseMouseEvent(ControlMouseEventArgs.MouseEventType eventType)

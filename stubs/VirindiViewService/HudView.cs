@@ -52,15 +52,14 @@ namespace VirindiViewService
 
         private static HudControl Create(XmlElement element)
         {
-            string text = element.GetAttribute("text");
             switch (element.GetAttribute("progid"))
             {
                 case "DecalControls.PushButton":
                     return new HudButton();
                 case "DecalControls.Checkbox":
-                    return new HudCheckBox { Text = text, Checked = element.GetAttribute("checked") == "true" };
+                    return new HudCheckBox();
                 case "DecalControls.StaticText":
-                    return new HudStaticText { Text = text };
+                    return new HudStaticText { Text = element.GetAttribute("text") };
                 case "DecalControls.Notebook":
                     return new HudTabView();
                 case "DecalControls.ImageButton":

@@ -101,6 +101,12 @@ namespace ScrollReader3.Tests
                 run.Core.CharacterFilter.LearnSpell(3);
                 run.Core.WriteChat("You already know that spell.");
                 Assert.Equal(calls, run.Host.Actions.Calls.Count);
+                // A logoff mid-run stops the chain at the next reply.
+                run.Click("btnLearn");
+                run.Core.CharacterFilter.LogOff();
+                run.Core.WriteChat("You already know that spell.");
+                Assert.True(run.Said("All actions aborted."));
+                Assert.Equal("UseItem 102 0", run.Host.Actions.Calls[run.Host.Actions.Calls.Count - 2]);
             }
         }
 
