@@ -291,7 +291,7 @@ namespace ScrollReader3
 				string fileName = base.Path + DIR_SEP + FILENAME_KSI;
 				if (System.IO.File.Exists(fileName))
 				{
-					using (System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open))
+					using (System.IO.FileStream fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
 					{
 						XmlSerializer serializer = new XmlSerializer(typeof(List<SpellInfo>));
 						l = (List<SpellInfo>)serializer.Deserialize(fs);
@@ -385,7 +385,7 @@ namespace ScrollReader3
 					values.Add(si);
 				}
 			}
-			saveSpellListXML(values, "fullspelltable.xml");
+			saveSpellListXML(values, "itemspells.xml");
 		}
 
 		private void saveSpellBook()

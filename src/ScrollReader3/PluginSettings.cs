@@ -80,7 +80,7 @@ namespace ScrollReader3
             {
                 if (File.Exists(file))
                 {
-                    using (FileStream fileStream = new FileStream(file, FileMode.Open))
+                    using (FileStream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read))
                     {
                         XmlSerializer xmlSerializer = new XmlSerializer(typeof(PluginSettings));
                         PluginSettings result = (PluginSettings) xmlSerializer.Deserialize(fileStream);

@@ -43,7 +43,7 @@ namespace ScrollReader3
                 // Vendor id 0 or no open vendor returns an empty dictionary that is not cached.
                 if (vendorId != 0 && openVendor != null)
                 {
-                    foreach (WorldObject wo in this.WorldFilter.OpenVendor)
+                    foreach (WorldObject wo in openVendor)
                     {
                         if (wo.ObjectClass == ObjectClass.Scroll)
                         {
