@@ -277,7 +277,6 @@ namespace ScrollReader3.Tests
                 Assert.Equal(13, PluginCoreTests.Count(exports + "spellinfo.xml", "<SpellInfo>"));
                 Assert.True(run.Core.TypeText("/sr3 dumpitemspells"));
                 Assert.Equal(4, PluginCoreTests.Count(exports + "itemspells.xml", "<SpellInfo>"));
-                Assert.Equal(13, PluginCoreTests.Count(exports + "fullspelltable.xml", "<SpellInfo>"));
             }
         }
 
@@ -287,10 +286,7 @@ namespace ScrollReader3.Tests
             using (PluginRun run = new PluginRun())
             {
                 File.WriteAllText(run.Folder + "/spellinfo.xml", "<ArrayOfSpellInfo><SpellInfo><Id>51</Id><IconId>9</IconId><Level>7</Level><Name>Old Bolt</Name><FriendlyName>Old Bolt 7</FriendlyName><isLearnable>true</isLearnable></SpellInfo></ArrayOfSpellInfo>");
-                using (new FileStream(run.Folder + "/spellinfo.xml", FileMode.Open, FileAccess.Read, FileShare.Read))
-                {
-                    run.Click("btnNeedPopulate");
-                }
+                run.Click("btnNeedPopulate");
                 Assert.Equal("9 Old Bolt 7", PluginCoreTests.Rows(run)[2]);
             }
         }

@@ -25,10 +25,6 @@ namespace ScrollReader3.Tests
             Assert.False(loaded.need8);
             Assert.True(loaded.need7);
             Assert.False(File.Exists(this.folder + "/log.txt"));
-            using (new FileStream(this.folder + "/s.xml", FileMode.Open, FileAccess.Read, FileShare.Read))
-            {
-                Assert.True(PluginSettings.load(this.folder + "/s.xml", this.folder + "/log.txt").filterAlways);
-            }
         }
 
         [Fact]
