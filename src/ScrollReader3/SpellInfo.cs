@@ -101,16 +101,12 @@ namespace ScrollReader3
         /// </summary>
         public void setAdvancedValues(SpellTable spellTable, ComponentTable compTable)
         {
-            Spell spellById;
-            SpellComponentIDs componentIDs;
-            List<int> compIds;
-            int i;
             // Id 0 returns with every field left as it was.
             if (this.Id == 0)
             {
                 return;
             }
-            spellById = spellTable.GetById(this.Id);
+            Spell spellById = spellTable.GetById(this.Id);
             this.copySpellValues(spellById);
             // isArc is only worked out for schools 1 and 5.
             if (this.SchoolId == 1 || this.SchoolId == 5)
@@ -243,12 +239,12 @@ namespace ScrollReader3
                 }
                 // A name holding two of Stamina, Mana or Health around "to" is a transfer.
                 // Transfers cast on others are unlearnable.
-                string[] array = SpellInfo.transferSpellAttributes(this.Name);
-                this.isTransferSpell = array.Length == 2;
+                string[] transfer = SpellInfo.transferSpellAttributes(this.Name);
+                this.isTransferSpell = transfer.Length == 2;
                 if (this.isTransferSpell)
                 {
-                    this.transferFrom = array[0];
-                    this.transferTo = array[1];
+                    this.transferFrom = transfer[0];
+                    this.transferTo = transfer[1];
                     if (this.isOther)
                     {
                         this.isLearnable = false;
@@ -275,24 +271,24 @@ namespace ScrollReader3
                 // Any school id outside 1 to 5 is unlearnable.
                 this.isLearnable = false;
             }
-            componentIDs = spellById.ComponentIDs;
-            compIds = new List<int>();
+            SpellComponentIDs componentIDs = spellById.ComponentIDs;
+            List<int> scarabIds = new List<int>();
             // A component missing from compTable stops the scan and makes non-Void spells
             // unlearnable. numScarabs then counts only the scarabs seen before it.
-            for (i = 0; i < componentIDs.Length; ++i)
+            for (int i = 0; i < componentIDs.Length; ++i)
             {
-                Component id = compTable.GetById(componentIDs[i]);
-                if (id == null && this.SchoolId != 5)
+                Component component = compTable.GetById(componentIDs[i]);
+                if (component == null && this.SchoolId != 5)
                 {
                     this.isLearnable = false;
                     break;
                 }
-                if (id != null && id.Type.Name.Equals("Scarab"))
+                if (component != null && component.Type.Name.Equals("Scarab"))
                 {
-                    compIds.Add(id.Id);
+                    scarabIds.Add(component.Id);
                 }
             }
-            this.numScarabs = compIds.Count;
+            this.numScarabs = scarabIds.Count;
             if (this.numScarabs > 0)
             {
                 // The level comes from the first component only. A first component of 1 to 5 is
@@ -413,36 +409,36 @@ namespace ScrollReader3
                 // and the same targeting, since IsUntargetted != isOther holds exactly when both
                 // agree. It must also be an arc spell if this one is, and have a positive first
                 // component.
-                Spell spell = null;
+                Spell baseSpell = null;
                 Regex regex = new Regex(" (I|II|III|IV|V|VI)$");
                 for (int i = 0; i < t.Length; ++i)
                 {
-                    Spell spell2 = t[i];
-                    if (spell2.Family == s.Family && spell2.IsUntargetted != s.isOther && (!s.isArc || SpellInfo.isArcSpell(spell2.Name)) && spell2.ComponentIDs.Length > 0 && spell2.ComponentIDs[0] > 0)
+                    Spell candidate = t[i];
+                    if (candidate.Family == s.Family && candidate.IsUntargetted != s.isOther && (!s.isArc || SpellInfo.isArcSpell(candidate.Name)) && candidate.ComponentIDs.Length > 0 && candidate.ComponentIDs[0] > 0)
                     {
-                        bool flag = true;
-                        if (flag && s.SchoolId == 5 && (spell2.School != null && spell2.School.Id != 5))
+                        bool matches = true;
+                        if (matches && s.SchoolId == 5 && (candidate.School != null && candidate.School.Id != 5))
                         {
-                            flag = false;
+                            matches = false;
                         }
-                        if (flag && s.isSpiritDrinker)
+                        if (matches && s.isSpiritDrinker)
                         {
-                            flag = SpellInfo.isSD(spell2.Description);
+                            matches = SpellInfo.isSD(candidate.Description);
                         }
-                        else if (flag && s.isBloodDrinker)
+                        else if (matches && s.isBloodDrinker)
                         {
-                            flag = SpellInfo.isBD(spell2.Description);
+                            matches = SpellInfo.isBD(candidate.Description);
                         }
-                        if (flag && (spell2.Name.Contains("Acid Spray") || spell2.Name.Contains("Sparking Fury") || spell2.Name.Contains("Exploding Magma") || spell2.Name.Contains("Liquefy Flesh")))
+                        if (matches && (candidate.Name.Contains("Acid Spray") || candidate.Name.Contains("Sparking Fury") || candidate.Name.Contains("Exploding Magma") || candidate.Name.Contains("Liquefy Flesh")))
                         {
-                            flag = false;
+                            matches = false;
                         }
                         // Keeps the candidate with the smallest first component. 1 is the smallest
                         // possible value, so the scan stops there.
-                        if (flag && (spell == null || spell2.ComponentIDs[0] < spell.ComponentIDs[0]))
+                        if (matches && (baseSpell == null || candidate.ComponentIDs[0] < baseSpell.ComponentIDs[0]))
                         {
-                            spell = spell2;
-                            if (spell.ComponentIDs[0] == 1)
+                            baseSpell = candidate;
+                            if (baseSpell.ComponentIDs[0] == 1)
                             {
                                 break;
                             }
@@ -450,9 +446,9 @@ namespace ScrollReader3
                     }
                 }
                 // With no candidate, the name stays the raw Name.
-                if (spell != null)
+                if (baseSpell != null)
                 {
-                    name = spell.Name;
+                    name = baseSpell.Name;
                     if (regex.IsMatch(name))
                     {
                         name = regex.Replace(name, SpellInfo.niceLevel(s.Scarab));
@@ -500,10 +496,10 @@ namespace ScrollReader3
         /// </summary>
         public static string niceLevel(int scarab)
         {
-            int num = SpellInfo.intLevel(scarab);
-            if (num > 0 && num < 9)
+            int level = SpellInfo.intLevel(scarab);
+            if (level > 0 && level < 9)
             {
-                return string.Format(" {0}", num);
+                return string.Format(" {0}", level);
             }
             return string.Empty;
         }
@@ -522,10 +518,9 @@ namespace ScrollReader3
             // Greedy .* makes "from" the first and "to" the last of the three words. The result is
             // two strings or an empty array, and callers test Length == 2.
             Regex regex = new Regex("(?<from>Stamina|Mana|Health).*to.*(?<to>Stamina|Mana|Health)");
-            Match match;
             if (regex.IsMatch(n))
             {
-                match = regex.Match(n);
+                Match match = regex.Match(n);
                 return new string[2]
                 {
                     match.Result("${from}").Trim(),
