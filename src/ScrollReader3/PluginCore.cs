@@ -409,7 +409,6 @@ namespace ScrollReader3
 				string exportFilename = exportFolder + DIR_SEP + string.Format("spellids {0} {1}.txt", base.Core.CharacterFilter.Server, base.Core.CharacterFilter.Name);
 				using (StreamWriter sw = new StreamWriter(exportFilename))
 				{
-					XmlSerializer serializer = new XmlSerializer(typeof(List<SpellInfo>));
 					sw.AutoFlush = true;
 					SpellTable spelltable = fileService.SpellTable;
 					for (int i = 0; i < spelltable.Length; i++)
@@ -1312,12 +1311,12 @@ namespace ScrollReader3
 				return;
 			}
 			string spellName;
-			foreach (KeyValuePair<String, SpellInfo> kpv in missingSpellInfo)
+			foreach (KeyValuePair<String, SpellInfo> kvp in missingSpellInfo)
 			{
 				// The friendly name is shown only when requested and not empty.
-				spellName = (pluginSettings.needFriendlyNames && !String.Empty.Equals(kpv.Value.FriendlyName)) ? kpv.Value.FriendlyName : kpv.Value.Name;
+				spellName = (pluginSettings.needFriendlyNames && !String.Empty.Equals(kvp.Value.FriendlyName)) ? kvp.Value.FriendlyName : kvp.Value.Name;
 				IListRow row = lstNeed.AddRow();
-				row[0][1] = kpv.Value.IconId;
+				row[0][1] = kvp.Value.IconId;
 				row[1][0] = spellName;
 			}
 		}
@@ -1451,18 +1450,18 @@ namespace ScrollReader3
 		{
 			// the main pack takes up 102 slots
 			int freeSlots = 102;
-			bool x;
+			bool inMainPack;
 			foreach (WorldObject wo in base.Core.WorldFilter.GetInventory())
 			{
 				// look for items other than containers and foci that sit unequipped in the main pack
-				x = (wo.ObjectClass != ObjectClass.Container &&
+				inMainPack = (wo.ObjectClass != ObjectClass.Container &&
 					wo.ObjectClass != ObjectClass.Foci &&
 					wo.Container == base.Core.CharacterFilter.Id &&
 					wo.Values(LongValueKey.EquippedSlots, 0) == 0);
 
-				if (DEBUG) { writeToChat(wo.Name + " is " + (x ? "in main" : "not in main")); }
+				if (DEBUG) { writeToChat(wo.Name + " is " + (inMainPack ? "in main" : "not in main")); }
 
-				if (x) { freeSlots--; }
+				if (inMainPack) { freeSlots--; }
 			}
 			if (DEBUG) { writeToChat("Main pack has " + freeSlots.ToString() + " free slots"); }
 			return freeSlots;

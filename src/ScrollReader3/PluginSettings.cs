@@ -108,7 +108,7 @@ namespace ScrollReader3
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(PluginSettings));
                     writer.AutoFlush = true;
-                    serializer.Serialize((TextWriter) writer, this);
+                    serializer.Serialize(writer, this);
                     writer.Close();
                 }
             }

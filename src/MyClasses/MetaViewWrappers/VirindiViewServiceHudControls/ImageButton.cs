@@ -63,7 +63,7 @@ namespace MyClasses.MetaViewWrappers.VirindiViewServiceHudControls
                 unpressedImage = new ACImage(unpressed, ACImage.eACImageDrawOptions.Normal);
             }
             ACImage pressedImage;
-            if (!Service.PortalBitmapExists((int) (pressed | 100663296)))
+            if (!Service.PortalBitmapExists(pressed | 100663296))
             {
                 pressedImage = new ACImage();
             }
