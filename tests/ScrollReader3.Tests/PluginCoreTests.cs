@@ -8,7 +8,7 @@ namespace ScrollReader3.Tests
     using Xunit;
 
     /// <summary>
-    /// Each job as the stand-in host drives the plug-in through its view and events, on the
+    /// Each task as the stand-in host drives the plug-in through its view and events, on the
     /// example's world: scrolls 101 (spell 3), 102 (41) and 105 (51) are unknown and learnable,
     /// 103 needs more skill and 104 is known; vendor 7000 sells 701 (115 pyreals) and 704 (4600)
     /// that are wanted, and the character holds 3000 pyreals and a stack of two trade notes.
